@@ -230,7 +230,7 @@ namespace Selletec.ErpLink.Mamut
             _log.Debug(string.Format("set [{0}]:{1}='{2}'", name, value.GetType().Name, value));
             // IgnoreCase lets callers spell property names in any case; InvokeMember goes through
             // reflection on the runtime type rather than dynamic binding.
-            Component.GetType().InvokeMember(name, BindingFlags.IgnoreCase | BindingFlags.SetProperty, null, Component, new object[] { value });
+            Component.GetType().InvokeMember(name, BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty, null, Component, new object[] { value });
         }
 
         /// <summary>
@@ -243,7 +243,7 @@ namespace Selletec.ErpLink.Mamut
         {
             try
             {
-                object result = Component.GetType().InvokeMember(name, BindingFlags.IgnoreCase | BindingFlags.GetProperty, null, Component, null);
+                object result = Component.GetType().InvokeMember(name, BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetProperty, null, Component, null);
 
                 if (writeLog)
                 {

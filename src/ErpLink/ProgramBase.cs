@@ -18,7 +18,7 @@ namespace Selletec.ErpLink
     /// <typeparam name="TSettings">The link's settings.</typeparam>
     public abstract class ProgramBase<TSettings> where TSettings : SettingsBase
     {
-        private static readonly ILog _log = LogManager.GetLogger(typeof(ProgramBase<TSettings>));
+        private static readonly ILog _log = LogManager.GetLogger(typeof(ProgramBase<>));
         private const string DEFAULT_SETTINGS_FILE = "Settings.xml";
 
         /// <summary>

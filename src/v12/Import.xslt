@@ -4,8 +4,8 @@
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform" xmlns:mamut="urn:mamut" exclude-result-prefixes="mamut">
   <xsl:template match="/order">
     <import>
-      <xsl:if test="mamut:GetOrderId(concat('reference = ''', @id, ''''), '') = ''">
-        <xsl:variable name="contactId" select="mamut:GetContactId(concat('email = ''', customer/@email, ''''), '')"/>
+      <xsl:if test="mamut:GetOrderId(concat(&quot;reference = '&quot;, @id, &quot;'&quot;), '') = ''">
+        <xsl:variable name="contactId" select="mamut:GetContactId(concat(&quot;email = '&quot;, customer/@email, &quot;'&quot;), '')"/>
         <xsl:if test="$contactId = ''">
           <contact>
             <set name="Custid" type="int"><xsl:value-of select="mamut:GetNextCustomerId(10000)"/></set>

@@ -60,22 +60,25 @@ namespace Selletec.ErpLink.Mamut.StandIns
                     return;
                 }
 
-                using (HttpListenerResponse response = context.Response)
+                HttpListenerResponse response = context.Response;
+                try
                 {
-                    try
-                    {
-                        byte[] body = Encoding.UTF8.GetBytes(Handle(context.Request) ?? "");
-                        response.OutputStream.Write(body, 0, body.Length);
-                    }
-                    catch (FileNotFoundException)
-                    {
-                        response.StatusCode = 404;
-                    }
-                    catch (Exception ex)
-                    {
-                        Console.Error.WriteLine(ex);
-                        response.StatusCode = 500;
-                    }
+                    byte[] body = Encoding.UTF8.GetBytes(Handle(context.Request) ?? "");
+                    response.OutputStream.Write(body, 0, body.Length);
+                }
+                catch (FileNotFoundException)
+                {
+                    response.StatusCode = 404;
+                }
+                catch (Exception ex)
+                {
+                    Console.Error.WriteLine(ex);
+                    response.StatusCode = 500;
+                }
+                finally
+                {
+                    // Close, not Dispose: Dispose aborts the connection that the client keeps alive.
+                    response.Close();
                 }
             }
         }

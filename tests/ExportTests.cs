@@ -43,12 +43,51 @@ namespace Selletec.ErpLink.Mamut.Tests
         }
 
         [Fact]
-        public void BinaryExportThroughTheApiIsNotSupported()
+        public void DirectExportUploadsTheFirstRowAndAQueryErrorFailsThatQueryOnly()
         {
-            var query = new MamutExportQuery { Name = "files", UseApi = true, IsBinary = true };
-            var exporter = new Exporter(_standIns.Connection, new ExportSettings { Queries = { query } });
-            exporter.Open();
+            Export(
+                new MamutExportQuery { Name = "emails", Query = "SELECT email FROM g_contac ORDER BY contid", ConnectionString = _standIns.SqlConnectionString },
+                new MamutExportQuery { Name = "broken", Query = "SELECT email FROM nowhere", ConnectionString = _standIns.SqlConnectionString },
+                new MamutExportQuery { Name = "named", Query = "SELECT contid || '.txt' AS file, email FROM g_contac", ContentColumn = "email", NameColumn = "file", ConnectionString = _standIns.SqlConnectionString },
+                new MamutExportQuery { Name = "none", Query = "SELECT email FROM g_contac WHERE contid < 0", ConnectionString = _standIns.SqlConnectionString });
 
+            Assert.Equal(1, Environment.ExitCode);
+            Assert.Equal(new[] { "1.txt: a@b", "emails.xml: a@b" }, Uploads());
+        }
+
+        [Fact]
+        public void DirectBinaryExportUploadsEveryRow()
+        {
+            TextWriter console = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                Export(new MamutExportQuery { Name = "files", IsBinary = true, ContentColumn = "content", NameColumn = "name", ConnectionString = _standIns.SqlConnectionString,
+                    Query = "SELECT email || '.bin' AS name, CAST(email AS BLOB) AS content FROM g_contac" });
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+
+            Assert.Equal(new[] { "a@b.bin: a@b", "c@d.bin: c@d" }, Uploads());
+            Assert.Contains("2 files were exported.", output.ToString());
+        }
+
+        [Fact]
+        public void ExportConfigurationErrorsThrow()
+        {
+            _standIns.Reset();
+            var exporter = new Exporter(_standIns.Connection, new ExportSettings());
+            exporter.Open();
+            var query = new MamutExportQuery { Name = "files", IsBinary = true, Query = "SELECT 1 AS name", NameColumn = "name", ConnectionString = _standIns.SqlConnectionString };
+
+            Assert.Equal("Configuration error: ContentColumn not defined.", Assert.Throws<InvalidOperationException>(() => exporter.Export(query)).Message);
+            query.ContentColumn = "name";
+            query.NameColumn = null;
+            Assert.Equal("Configuration error: NameColumn not defined.", Assert.Throws<InvalidOperationException>(() => exporter.Export(query)).Message);
+            query.UseApi = true;
             Assert.Throws<NotSupportedException>(() => exporter.Export(query));
         }
     }

@@ -22,6 +22,7 @@ namespace Selletec.ErpLink.Mamut.Tests
     {
         readonly string _folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         readonly WebShop _shop;
+        readonly TdsServer _tds = new TdsServer(0);
 
         public StandIns()
         {
@@ -31,9 +32,15 @@ namespace Selletec.ErpLink.Mamut.Tests
             listener.Stop();
             _shop = new WebShop(Url, Path.Combine(_folder, "shop"));
             _shop.Start();
+            _tds.Start();
         }
 
         public string Url { get; private set; }
+
+        public string SqlConnectionString
+        {
+            get { return String.Format("Data Source=127.0.0.1,{0};User ID=mamut;Password=mamut", _tds.Port); }
+        }
 
         public string ShopFolder
         {
@@ -108,6 +115,7 @@ namespace Selletec.ErpLink.Mamut.Tests
         public void Dispose()
         {
             _shop.Stop();
+            _tds.Stop();
             SqliteConnection.ClearAllPools();
             Directory.Delete(_folder, true);
         }

@@ -76,7 +76,6 @@ namespace Selletec.ErpLink.Mamut.Tests
             }
             Directory.CreateDirectory(Path.Combine(ShopFolder, "orders"));
             Environment.ExitCode = 0;
-            ServiceAgent.Current = new ServiceAgent(Url, ImportProgram.AlvaDor);
 
             var settings = new Settings { ServiceUrl = Url, ImportDelayMs = 0, ImportTransform = Path.Combine(AppContext.BaseDirectory, "v12", "Import.xslt"), Connection = Connection };
             settings.Exports.Add(new ExportSettings { UploadHandlerName = "erp", Queries = queries.Cast<ExportQuery>().ToList() });

@@ -7,6 +7,7 @@ using System.Xml.Serialization;
 using System.Xml.Xsl;
 using log4net;
 using log4net.Config;
+using log4net.Repository;
 using Selletec.ErpLink.Contracts;
 using Selletec.ErpLink.Xml;
 
@@ -41,9 +42,10 @@ namespace Selletec.ErpLink
         /// </summary>
         public void Start(ImportProgram program, string[] args)
         {
-            if (!LogManager.GetRepository(typeof(ProgramBase<>).Assembly).Configured)
+            ILoggerRepository repository = LogManager.GetRepository(typeof(ProgramBase<>).Assembly);
+            if (!repository.Configured)
             {
-                BasicConfigurator.Configure(LogManager.GetRepository(typeof(ProgramBase<>).Assembly));
+                BasicConfigurator.Configure(repository);
             }
 
             if (args.Length < 1 || args.Length > 2 || (args[0] != "import" && args[0] != "export"))

@@ -80,13 +80,7 @@ namespace Selletec.ErpLink
         private void Import()
         {
             IImporter importer = CreateImporter();
-            var session = importer as ISession;
-            if (session != null)
-            {
-                session.Open();
-            }
-
-            try
+            InSession(importer, () =>
             {
                 var transform = new XslCompiledTransform();
                 transform.Load(Settings.ImportTransform);
@@ -119,14 +113,7 @@ namespace Selletec.ErpLink
                         Environment.ExitCode = 1;
                     }
                 }
-            }
-            finally
-            {
-                if (session != null)
-                {
-                    session.Close();
-                }
-            }
+            });
         }
 
         private void Export()
@@ -134,13 +121,7 @@ namespace Selletec.ErpLink
             foreach (ExportSettings exportSettings in Settings.Exports)
             {
                 IExporter exporter = CreateExporter(exportSettings);
-                var session = exporter as ISession;
-                if (session != null)
-                {
-                    session.Open();
-                }
-
-                try
+                InSession(exporter, () =>
                 {
                     foreach (ExportQuery query in exportSettings.Queries)
                     {
@@ -154,13 +135,30 @@ namespace Selletec.ErpLink
                             Environment.ExitCode = 1;
                         }
                     }
-                }
-                finally
+                });
+            }
+        }
+
+        /// <summary>
+        /// Runs the work between Open and Close when the job is an <see cref="ISession"/>.
+        /// </summary>
+        private static void InSession(object job, Action work)
+        {
+            var session = job as ISession;
+            if (session != null)
+            {
+                session.Open();
+            }
+
+            try
+            {
+                work();
+            }
+            finally
+            {
+                if (session != null)
                 {
-                    if (session != null)
-                    {
-                        session.Close();
-                    }
+                    session.Close();
                 }
             }
         }

@@ -48,7 +48,7 @@ namespace Selletec.ErpLink.Mamut
 
         public static void MoveNext(object recordSet)
         {
-            recordSet.GetType().InvokeMember("MoveNext", System.Reflection.BindingFlags.GetProperty, null, recordSet, null);
+            recordSet.GetType().InvokeMember("MoveNext", System.Reflection.BindingFlags.InvokeMethod, null, recordSet, null);
         }
 
         /// <summary>

@@ -43,6 +43,20 @@ namespace Selletec.ErpLink.Mamut.Tests
         }
 
         [Fact]
+        public void ApiRecordsetMovesToTheNextRow()
+        {
+            Export();
+            ComponentWrapper gba = ComponentWrapper.CreateGba();
+            gba.Invoke("OpenConnection", ComponentWrapper.CreateConnectInfo().Component);
+            object recordset = ApiHelper.ExecuteQuery(gba, "SELECT email FROM g_contac ORDER BY contid");
+
+            ApiHelper.MoveNext(recordset);
+            Assert.Equal("c@d", ApiHelper.GetFieldValue(recordset, 0));
+            ApiHelper.MoveNext(recordset);
+            Assert.True(ApiHelper.IsEof(recordset));
+        }
+
+        [Fact]
         public void DirectExportUploadsTheFirstRowAndAQueryErrorFailsThatQueryOnly()
         {
             Export(

@@ -53,7 +53,7 @@ namespace Selletec.ErpLink.Mamut.v12
 
         public void Close()
         {
-            // nothing to do.
+            _gba = null;
         }
 
         public void Export(ExportQuery query)

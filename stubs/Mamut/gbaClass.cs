@@ -63,7 +63,7 @@ CREATE TABLE IF NOT EXISTS productvendor (id INTEGER PRIMARY KEY, prodid INTEGER
         }
 
         /// <summary>
-        /// Runs a query; the recordset holds its first row.
+        /// Runs a query; the recordset holds its rows.
         /// </summary>
         public Recordset ExecuteQueryADORS(string query, string filter, string format, int options)
         {

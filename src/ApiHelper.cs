@@ -1,6 +1,3 @@
-using System.Data.Common;
-using System.Data.SqlTypes;
-
 namespace Selletec.ErpLink.Mamut
 {
     public static class ApiHelper
@@ -32,10 +29,8 @@ namespace Selletec.ErpLink.Mamut
         public static object GetFieldValue(object recordSet, object column)
         {
             var fields = recordSet.GetType().InvokeMember("Fields", System.Reflection.BindingFlags.GetProperty, null, recordSet, null);
-            var field_value = fields.GetType().InvokeMember("Item", System.Reflection.BindingFlags.GetProperty, null, fields, new object[] { column });
-            var value = field_value.GetType().InvokeMember("Value", System.Reflection.BindingFlags.GetProperty, null, field_value, null);
-
-            return value;
+            var field = fields.GetType().InvokeMember("Item", System.Reflection.BindingFlags.GetProperty, null, fields, new object[] { column });
+            return field.GetType().InvokeMember("Value", System.Reflection.BindingFlags.GetProperty, null, field, null);
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace Selletec.ErpLink.Mamut.v12
         public Exporter(ConnectionSettings connection, ExportSettings settings)
         {
             if (connection == null) { throw new ArgumentNullException("connection"); }
-            if ((object)settings == null) { throw new ArgumentNullException("settings"); }
+            if (settings == null) { throw new ArgumentNullException("settings"); }
 
             _connection = connection;
             _settings = settings;
@@ -63,17 +63,17 @@ namespace Selletec.ErpLink.Mamut.v12
 #pragma warning restore CSE0003 // Use expression-bodied members
         }
 
-        private void Export(MamutExportQuery exportFile)
+        private void Export(MamutExportQuery exportQuery)
         {
-            _log.InfoFormat("Processing query: \"{0}\".", exportFile.Name);
+            _log.InfoFormat("Processing query: \"{0}\".", exportQuery.Name);
 
-            if (exportFile.UseApi)
+            if (exportQuery.UseApi)
             {
-                MamutAdoExport(exportFile);
+                MamutAdoExport(exportQuery);
             }
             else
             {
-                DirectExport(exportFile);
+                DirectExport(exportQuery);
             }
         }
 

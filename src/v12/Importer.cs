@@ -229,7 +229,7 @@ namespace Selletec.ErpLink.Mamut.v12
         private void GetProperties(XmlElement element, ComponentWrapper wrapper)
         {
             GetChildElements(element, "get")
-                .ForEach(setElement => { GetProperty(wrapper, setElement); });
+                .ForEach(getElement => { GetProperty(wrapper, getElement); });
         }
 
         private static List<XmlElement> GetChildElements(XmlElement element, string name)
@@ -284,8 +284,7 @@ namespace Selletec.ErpLink.Mamut.v12
                 case "order":
                     return CreateOrder();
                 case "orderLine":
-                    var orderLine = CreateOrderLine(element);
-                    return orderLine;
+                    return CreateOrderLine(element);
                 default:
                     throw new ApplicationException(string.Format("Unknown element: '{0}'", name));
             }
@@ -405,7 +404,7 @@ namespace Selletec.ErpLink.Mamut.v12
 
             key = key.Trim();
             var stringValue = value as string;
-            value = (stringValue != null ? stringValue.Trim() : null) ?? value;
+            value = stringValue?.Trim() ?? value;
             _log.Debug(string.Format(CultureInfo.InvariantCulture, "Store [{0}]='{1}'", key, value));
             _env.Add(key, value);
         }

@@ -121,10 +121,10 @@ namespace Selletec.ErpLink.Mamut.v12
 
             expression = expression.Trim();
 
-            ComponentWrapper cwProduct = ComponentWrapper.CreateOrder(_gba);
+            ComponentWrapper cwOrder = ComponentWrapper.CreateOrder(_gba);
 
             _log.Debug(string.Format("GetOrderId('{0}','{1}')", expression, defaultValue));
-            int result = (int)cwProduct.Invoke("lookup", new object[] { expression });
+            int result = (int)cwOrder.Invoke("lookup", new object[] { expression });
 
             _log.Debug("result:" + result);
             if (result == 0)
